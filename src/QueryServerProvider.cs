@@ -36,6 +36,7 @@ namespace WebReach.Provider
             // sends the request to the unit and exceuates it
             program.AddStatement(new ValreNex.ION.Types.Statement(handle, (int)ValreNex.ION.IONDefinitions.Method.ControlActive, new ValreNex.ION.Types.VoidType()));
             program.Execute(device, ValreNex.ION.ProgramServices.Program.Priority.Normal, user, password, timeout);
+            qFWResponse.StatusCode = (int)program.Status;
 
             // processes internal program's errors to the response
             if (program.Status == ValreNex.ION.ProgramServices.Program.StatusCode.OK && program.Values != null && program.Values.Count == 1)

@@ -100,10 +100,10 @@ namespace WebReach.Provider
                     {
                         message = ConvertResponseException(exception);
 
-                        string.Format(
+                        ReportFailure(LOCATION, new Exception(string.Format(
                             EXCEPTION_MESSAGE,
                             Enum.GetName(typeof(Method), method),
-                            device, handle.ToString(), value == null ? "null" : value.ToString(), message);
+                            device, handle.ToString(), value == null ? "null" : value.ToString(), message)));
                     }
                 }
             }

@@ -84,6 +84,15 @@ public class ProviderTests : IDisposable
     }
 
     [Fact]
+    public void QueryServerProvider_OnUnknownDevice_AnswersFalseWithTheProgramsStatus()
+    {
+        IONWebResponse response = new QueryServerProvider().WriteControlRequest(Request(200, device: "Meter9"));
+
+        Assert.False(response.Result);
+        Assert.NotEqual(0, response.StatusCode);
+    }
+
+    [Fact]
     public void InvalidInput_IsReportedAndAnswersFalse()
     {
         IONWebResponse response = new WebControlProvider().ReadRegisterRequest(Request(100, device: ""));
@@ -116,5 +125,6 @@ public class ProviderTests : IDisposable
             provider.ConvertResponseException(Assert.Single(read.Exceptions)));
         Assert.False(write.Result);
         Assert.Equal("999", Assert.Single(write.Exceptions).Value);
+        Assert.Contains("Web Control Provider: ION Request: Write against (Meter1 999 1) finished with exceptions: ION Exception cause", m_log.ToString());
     }
 }

@@ -55,7 +55,10 @@ namespace ValreNex.ION.ProgramServices
                 {
                     values.Add(device.Answer(statement));
                 }
-                File.WriteAllText(path, JsonSerializer.Serialize(devices, new JsonSerializerOptions { WriteIndented = true }));
+                if (statements.Exists(statement => statement.Method == (int)Method.Write || statement.Method == (int)Method.Enable))
+                {
+                    File.WriteAllText(path, JsonSerializer.Serialize(devices, new JsonSerializerOptions { WriteIndented = true }));
+                }
                 return true;
             }
         }

@@ -116,6 +116,10 @@ namespace WebReach.Provider
                     qFWResponse.Values.Add("1");
                     qFWResponse.StatusCode = 0;
                 }
+                else
+                {
+                    ReportFailure(LOCATION, programException);
+                }
                 return qFWResponse;
             }
             catch (Exception exception)

@@ -66,10 +66,10 @@ namespace WebReach.Provider
 
             // disable the key, write the register, enable the key again
             stList.Clear();
-            stList.Add(SetupStatement(key, (int)Method.Enable, (bool)false));
+            stList.Add(SetupStatement(key, (int)Method.Enable, false));
             stList.Add(SetupStatement(SECURITY_STATUS_REGISTER, (int)Method.Active, DEFAULT_VALUE));
             stList.Add(SetupStatement(handle, (int)Method.Write, value));
-            stList.Add(SetupStatement(key, (int)Method.Enable, (bool)true));
+            stList.Add(SetupStatement(key, (int)Method.Enable, true));
             SingleShotRequest(stList, device, Program.Priority.High, user, password, timeout);
 
             // interpret response values
@@ -98,12 +98,12 @@ namespace WebReach.Provider
         /// </summary>
         public IONWebResponse InterpretProgramValues()
         {
-            IONWebResponse value = new IONWebResponse();
-            value.StatusCode = (int)m_program.Status;
+            IONWebResponse response = new IONWebResponse();
+            response.StatusCode = (int)m_program.Status;
 
-            if (value.StatusCode != (int)Program.StatusCode.OK)
+            if (response.StatusCode != (int)Program.StatusCode.OK)
             {
-                return value;
+                return response;
             }
 
             IEnumerator keys = m_program.Keys.GetEnumerator();
@@ -124,10 +124,10 @@ namespace WebReach.Provider
                             if (valueObject is IONExceptionType)
                             {
                                 IONExceptionType exception = (IONExceptionType)valueObject;
-                                value.Exceptions.Add(new ResponseExceptionType(exception.Cause, exception.Value is char[] ? new string((char[])exception.Value) : exception.Value.ToString(), exception.Reason));
+                                response.Exceptions.Add(new ResponseExceptionType(exception.Cause, exception.Value is char[] ? new string((char[])exception.Value) : exception.Value.ToString(), exception.Reason));
                             }
                             else
-                                value.Values.Add(valueObject.ToString());
+                                response.Values.Add(valueObject.ToString());
                             break;
                         case (int)Method.Active:
                             if (valueObject is IONExceptionType)
@@ -138,18 +138,18 @@ namespace WebReach.Provider
                                 if (key.Handle == SECURITY_STATUS_REGISTER && exception.Cause == 9)
                                     break;
 
-                                value.Exceptions.Add(new ResponseExceptionType(exception.Cause, exception.Value is char[] ? new string((char[])exception.Value) : exception.Value.ToString(), exception.Reason));
+                                response.Exceptions.Add(new ResponseExceptionType(exception.Cause, exception.Value is char[] ? new string((char[])exception.Value) : exception.Value.ToString(), exception.Reason));
                             }
                             else
-                                value.Values.Add(valueObject.ToString());
+                                response.Values.Add(valueObject.ToString());
                             break;
                         case (int)Method.Read:
                             ArrayList array = valueObject as ArrayList;
                             if (array == null)
                             {
-                                value.Result = false;
-                                value.Exceptions.Add(new ResponseExceptionType(PROVIDER_EXCEPTION_CAUSE, null, ERROR_ENUMATION_NOVALUES));
-                                return value;
+                                response.Result = false;
+                                response.Exceptions.Add(new ResponseExceptionType(PROVIDER_EXCEPTION_CAUSE, null, ERROR_ENUMATION_NOVALUES));
+                                return response;
                             }
 
                             for (int i = 0; i < array.Count; i++)
@@ -157,11 +157,11 @@ namespace WebReach.Provider
                                 if (array[i] is IONExceptionType)
                                 {
                                     IONExceptionType exception = (IONExceptionType)array[i];
-                                    value.Exceptions.Add(new ResponseExceptionType(exception.Cause, exception.Value is char[] ? new string((char[])exception.Value) : exception.Value.ToString(), exception.Reason));
+                                    response.Exceptions.Add(new ResponseExceptionType(exception.Cause, exception.Value is char[] ? new string((char[])exception.Value) : exception.Value.ToString(), exception.Reason));
                                 }
                                 else
                                 {
-                                    value.Values.Add(array[i].ToString());
+                                    response.Values.Add(array[i].ToString());
                                 }
                             }
                             break;
@@ -169,16 +169,16 @@ namespace WebReach.Provider
                             if (valueObject is IONExceptionType)
                             {
                                 IONExceptionType exception = (IONExceptionType)valueObject;
-                                value.Exceptions.Add(new ResponseExceptionType(exception.Cause, exception.Value is char[] ? new string((char[])exception.Value) : exception.Value.ToString(), exception.Reason));
+                                response.Exceptions.Add(new ResponseExceptionType(exception.Cause, exception.Value is char[] ? new string((char[])exception.Value) : exception.Value.ToString(), exception.Reason));
                             }
                             break;
                     }
                 }
             }
 
-            value.Result = (value.StatusCode == 0 && value.Exceptions.Count == 0) ? true : false;
+            response.Result = response.StatusCode == (int)Program.StatusCode.OK && response.Exceptions.Count == 0;
 
-            return value;
+            return response;
         }
     }
 }

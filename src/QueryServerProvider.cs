@@ -25,7 +25,6 @@ namespace WebReach.Provider
         {
             string device = request.DeviceName;
             int handle = request.HandleNumber;
-            object value = request.Value;
             string user = request.Device_UserName;
             string password = request.Device_Password;
             int timeout = request.Timeout_Seconds;
@@ -41,30 +40,29 @@ namespace WebReach.Provider
             // processes internal program's errors to the response
             if (program.Status == ValreNex.ION.ProgramServices.Program.StatusCode.OK && program.Values != null && program.Values.Count == 1)
             {
-                object value2 = null;
+                object programValue = null;
                 var enumerator = program.Values.GetEnumerator();
                 enumerator.MoveNext();
-                value2 = enumerator.Current;
+                programValue = enumerator.Current;
 
-                if (value2 is ValreNex.ION.Types.IONExceptionType)
+                if (programValue is ValreNex.ION.Types.IONExceptionType)
                 {
-                    ValreNex.ION.Types.IONExceptionType iONException = (ValreNex.ION.Types.IONExceptionType)value2;
+                    ValreNex.ION.Types.IONExceptionType iONException = (ValreNex.ION.Types.IONExceptionType)programValue;
                     qFWResponse.Exceptions.Add(new ResponseExceptionType(iONException.Cause, iONException.Value is char[] ? new string((char[])iONException.Value) : iONException.Value.ToString(), iONException.Reason));
                 }
                 else
                 {
-                    bool b = value2 is char[];
-                    string value3 = "";
-                    if (b)
+                    string text = "";
+                    if (programValue is char[])
                     {
-                        char[] startWord = (value2 as char[]);
-                        value3 = new string(startWord, 0, startWord.Count()-1);
+                        char[] chars = (programValue as char[]);
+                        text = new string(chars, 0, chars.Count()-1);
                     }
-                    qFWResponse.Values.Add(value3);
+                    qFWResponse.Values.Add(text);
                 }
             }
 
-            qFWResponse.Result = (qFWResponse.StatusCode == 0 && qFWResponse.Exceptions.Count == 0) ? true : false;
+            qFWResponse.Result = qFWResponse.StatusCode == (int)ValreNex.ION.ProgramServices.Program.StatusCode.OK && qFWResponse.Exceptions.Count == 0;
 
             return qFWResponse;
         }

@@ -114,7 +114,7 @@ namespace WebReach.Provider
                 {
                     qFWResponse.Exceptions.Add(new ResponseExceptionType(11, "", programException.Message));
                     qFWResponse.Values.Add("1");
-                    qFWResponse.StatusCode = 0;
+                    qFWResponse.StatusCode = (int)Program.StatusCode.OK;
                 }
                 else
                 {
